@@ -1,0 +1,7 @@
+namespace VELTALIX.Exam.AutoUpdater
+{
+    public interface IGetMessager
+    {
+        void DownloadProgBar(int progress, int max);
+    }
+}
