@@ -17,6 +17,7 @@ namespace VELTALIX.Exam.AutoUpdater
         public MainWindow()
         {
             InitializeComponent();
+            ShowUI();
             gd_whole.MouseDown += Gd_whole_MouseDown;
             CloseProcess();
             if (App.Args.Length != 0) this.SyncUpdateUrl = App.Args[0];

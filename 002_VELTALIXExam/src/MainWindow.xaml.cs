@@ -199,7 +199,7 @@ namespace VELTALIX.Exam
         {
             try
             {
-                ResponseData<ExaminationSheet> response = EaminationQuestionsBLL.GetExamination((ClientUserInfo)ext);
+                ResponseData<ExaminationSheet> response = ext is ExaminationSheet ? new ResponseData<ExaminationSheet>() { Data = (ExaminationSheet)ext } : EaminationQuestionsBLL.GetExamination((ClientUserInfo)ext);
                 SelectedExt = Utility.Clone(response.Data);
                 EaminationQuestionsBLL.LoadAllOnlineResource(response.Data);
                 InitSubjectIndex();
@@ -389,6 +389,7 @@ namespace VELTALIX.Exam
                 lis_title.SelectedIndex = IndexBigQus;
                 eu = new ExamContentUserContral(IndexBigQus, IndexSmallQus);
                 eu.OnFinishExam += Eu_OnFinishExam;
+                eu.OnFinishScore += ExamFinsh.RefreshScore;
                 if (SelectedExt.BigQuestionlist[IndexBigQus].ShowType == 1 || SelectedExt.BigQuestionlist[IndexBigQus].ShowType == 2)
                 {
                     if (SelectedExt.BigQuestionlist.Count > IndexBigQus)
@@ -450,6 +451,7 @@ namespace VELTALIX.Exam
                     lis_title.SelectedIndex = IndexBigQus;
                     eu_1 = new ExamContentUserContral(IndexBigQus, IndexSmallQus);
                     eu_1.OnFinishExam += Eu_1_OnFinishExam;
+                    eu_1.OnFinishScore += ExamFinsh.RefreshScore;
                     eu_1.CurrentQuestions = SelectedExt.BigQuestionlist[IndexBigQus];
                     NavigationToUserPage(gd_Content, eu_1);
                     eu_1.Start();
@@ -468,6 +470,7 @@ namespace VELTALIX.Exam
                     lis_title.SelectedIndex = IndexBigQus;
                     eu_1 = new ExamContentUserContral(IndexBigQus, IndexSmallQus);
                     eu_1.OnFinishExam += Eu_1_OnFinishExam;
+                    eu_1.OnFinishScore += ExamFinsh.RefreshScore;
                     eu_1.CurrentQuestions = SelectedExt.BigQuestionlist[IndexBigQus];
                     NavigationToUserPage(gd_Content, eu_1);
                     eu_1.Start();
@@ -482,6 +485,7 @@ namespace VELTALIX.Exam
                         lis_title.SelectedIndex = IndexBigQus;
                         eu_1 = new ExamContentUserContral(IndexBigQus, IndexSmallQus);
                         eu_1.OnFinishExam += Eu_1_OnFinishExam;
+                        eu_1.OnFinishScore += ExamFinsh.RefreshScore;
                         eu_1.CurrentQuestions = SelectedExt.BigQuestionlist[IndexBigQus];
                         NavigationToUserPage(gd_Content, eu_1);
                         eu_1.Start();
@@ -508,6 +512,7 @@ namespace VELTALIX.Exam
                     lis_title.SelectedIndex = IndexBigQus;
                     eu = new ExamContentUserContral(IndexBigQus, IndexSmallQus);
                     eu.OnFinishExam += Eu_OnFinishExam;
+                    eu.OnFinishScore += ExamFinsh.RefreshScore;
                     eu.CurrentQuestions = SelectedExt.BigQuestionlist[IndexBigQus];
                     NavigationToUserPage(gd_Content, eu);
                     eu.Start();
@@ -526,6 +531,7 @@ namespace VELTALIX.Exam
                     lis_title.SelectedIndex = IndexBigQus;
                     eu = new ExamContentUserContral(IndexBigQus, IndexSmallQus);
                     eu.OnFinishExam += Eu_OnFinishExam;
+                    eu.OnFinishScore += ExamFinsh.RefreshScore;
                     eu.CurrentQuestions = SelectedExt.BigQuestionlist[IndexBigQus];
                     NavigationToUserPage(gd_Content, eu);
                     eu.Start();
@@ -540,6 +546,7 @@ namespace VELTALIX.Exam
                         lis_title.SelectedIndex = IndexBigQus;
                         eu = new ExamContentUserContral(IndexBigQus, IndexSmallQus);
                         eu.OnFinishExam += Eu_OnFinishExam;
+                        eu.OnFinishScore += ExamFinsh.RefreshScore;
                         eu.CurrentQuestions = SelectedExt.BigQuestionlist[IndexBigQus];
                         NavigationToUserPage(gd_Content, eu);
                         eu.Start();

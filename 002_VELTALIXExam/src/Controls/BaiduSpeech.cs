@@ -6,6 +6,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Text;
 using System.Net;
 using System.IO;
@@ -15,7 +16,7 @@ namespace VELTALIX.Exam.Controls
 {
     public class BaiduSpeech
     {
-        private static string serverURL = "http://vop.baidu.com/server_api";
+        private static string serverURL = ConfigurationManager.AppSettings["BaiduSpeechUrl"];
         private static string token = "";
         private static string apiKey = "YOUR_API_KEY";
         private static string secretKey = "YOUR_SECRET_KEY";
@@ -28,7 +29,7 @@ namespace VELTALIX.Exam.Controls
         {
             // The key and secret travel in the query string, so the POST body is empty; the reply
             // is parsed into BaiAuth and only access_token is kept.
-            string URLGetToken = "https://openapi.baidu.com/oauth/2.0/token?grant_type=client_credentials&client_id=" + apiKey +
+            string URLGetToken = ConfigurationManager.AppSettings["BaiduTokenUrl"] + "?grant_type=client_credentials&client_id=" + apiKey +
                            "&client_secret=" + secretKey;
             string postData = "";
             WebClient wc = new WebClient();

@@ -6,6 +6,7 @@
  * authenticated by the subscription key header.
  */
 using System;
+using System.Configuration;
 using System.Linq;
 using System.Text;
 using System.Net;
@@ -17,7 +18,7 @@ namespace VELTALIX.Exam.Controls
 {
     public class SpeechLib
     {
-        public static readonly string FetchTokenUri = "https://api.cognitive.microsoft.com/sts/v1.0";
+        public static readonly string FetchTokenUri = ConfigurationManager.AppSettings["BingTokenUrl"];
         private string subscriptionKey;
         private string token;
         /// <summary>
@@ -116,7 +117,7 @@ namespace VELTALIX.Exam.Controls
             // caller instead of returning null. Each call builds a new instance with its own token
             // and timer.
             SpeechLib speechLib = new SpeechLib(TokenData);
-            string requestUri = "https://speech.platform.bing.com/speech/recognition/conversation/cognitiveservices/v1?language=en-US&format=detailed";
+            string requestUri = ConfigurationManager.AppSettings["BingSpeechUrl"] + "?language=en-US&format=detailed";
             try
             {
                 string accessToken = speechLib.GetAccessToken();

@@ -128,7 +128,7 @@ namespace VELTALIX.Exam.UserContrals
                     if (!string.IsNullOrEmpty(CurrentQuestions.DirectionAudio))
                     {
                         int time = ToolHelp.GetTimeByFile(CurrentQuestions.DirectionAudio);
-                        player.Open(new Uri(CurrentQuestions.DirectionAudio, UriKind.Relative));
+                        player.Open(new Uri(CurrentQuestions.DirectionAudio, UriKind.Absolute));
                         player.Play();
                         pb_Timer.Maximum = time;
                         pb_Timer.Value = time;
@@ -146,7 +146,7 @@ namespace VELTALIX.Exam.UserContrals
                             if (!string.IsNullOrEmpty(CurrentQuestions.DirectionAudio))
                             {
                                 int time = ToolHelp.GetTimeByFile(CurrentQuestions.DirectionAudio);
-                                player.Open(new Uri(CurrentQuestions.DirectionAudio, UriKind.Relative));
+                                player.Open(new Uri(CurrentQuestions.DirectionAudio, UriKind.Absolute));
                                 player.Play();
                                 pb_Timer.Maximum = time;
                                 pb_Timer.Value = time;
@@ -409,7 +409,7 @@ namespace VELTALIX.Exam.UserContrals
                         if (!string.IsNullOrEmpty(CurrentQuestions.SubQuestionAudio))
                         {
                             int time = ToolHelp.GetTimeByFile(CurrentQuestions.SubQuestionAudio);
-                            player.Open(new Uri(CurrentQuestions.SubQuestionAudio, UriKind.Relative));
+                            player.Open(new Uri(CurrentQuestions.SubQuestionAudio, UriKind.Absolute));
                             pb_Timer.Maximum = time;
                             pb_Timer.Value = time;
                             player.Play();
@@ -420,7 +420,7 @@ namespace VELTALIX.Exam.UserContrals
                         if (!string.IsNullOrEmpty(CurrentQuestions.SubQuestionList[IndexSmall].QuestionAudio))
                         {
                             int time = ToolHelp.GetTimeByFile(CurrentQuestions.SubQuestionList[IndexSmall].QuestionAudio);
-                            player.Open(new Uri(CurrentQuestions.SubQuestionList[IndexSmall].QuestionAudio, UriKind.Relative));
+                            player.Open(new Uri(CurrentQuestions.SubQuestionList[IndexSmall].QuestionAudio, UriKind.Absolute));
                             pb_Timer.Maximum = time;
                             pb_Timer.Value = time;
                             player.Play();
@@ -533,6 +533,8 @@ namespace VELTALIX.Exam.UserContrals
                         }
                     });
                     UploadFileBLL.AddAnswer(o.Tag.ToString(), 1, selectValue);
+                    var sub = CurrentQuestions.SubQuestionList.First(m => m.Id.ToString() == o.Tag.ToString());
+                    AnswerScore(selectValue, sub, sub.RightAnswer);
                 });
             }
             else if (CurrentQuestions.ShowType == 2)
@@ -544,12 +546,15 @@ namespace VELTALIX.Exam.UserContrals
                 {
 
                     textlist.Add(o.Text);
+                    var sub = CurrentQuestions.SubQuestionList.First(m => m.Id.ToString() == o.Tag.ToString());
+                    AnswerScore(o.Text, sub, sub.RightAnswer, textlist.Count);
                 });
                 UploadFileBLL.AddAnswer(subModel.Id.ToString(), 2, string.Join("#", textlist));
             }
             else
             {
                 UploadFileBLL.AddAnswerSpeak(CurrentQuestions.SubQuestionList[IndexSmall].Id.ToString(), 3);
+                AnswerScore("", CurrentQuestions.SubQuestionList[IndexSmall]);
             }
 
         }
@@ -610,6 +615,7 @@ namespace VELTALIX.Exam.UserContrals
                     answer1.QuestionString = answer;
                     answer1.RealQuestionString = right;
                     answer1.Score = GetScore(model.Score, answer, right);
+                    money.scoreAnswer.QuestionFillIn.RemoveAll(o => o.Index == index);
                     money.scoreAnswer.QuestionFillIn.Add(answer1);
                     money.scoreAnswer.Score = money.scoreAnswer.QuestionFillIn.Sum(o => o.Score);
                     money.scoreAnswer.QuestionString = string.Join("#", money.scoreAnswer.QuestionFillIn.OrderBy(p => p.Index).Select(p => p.QuestionString).ToArray());
@@ -722,7 +728,7 @@ namespace VELTALIX.Exam.UserContrals
         private decimal GetScoreBysubjective(string[] lst, string answer)
         {
             var clients = new Twingly.Gearman.GearmanClient();
-            clients.AddServer("203.0.113.10", 4730);
+            clients.AddServer(System.Configuration.ConfigurationManager.AppSettings["GearmanHost"], int.Parse(System.Configuration.ConfigurationManager.AppSettings["GearmanPort"]));
             Ask ask = new Ask();
             ask.translate = answer.Replace('.', ' ').Replace(',', ' ').Replace('?', ' ').Replace('!', ' ');
             List<string> strs = new List<string>();

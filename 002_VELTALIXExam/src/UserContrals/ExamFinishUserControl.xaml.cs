@@ -4,8 +4,8 @@
  * it on the UI thread once that data has changed. Each toggle button in the score list carries a
  * Tag that picks a WAV file in the voice folder. Checking one toggle unchecks all the others and
  * starts that file on a single shared MediaPlayer. When playback ends, every toggle in the list is
- * cleared again. DeleteFile removes a fixed set of per-user files whose names are built from the
- * user id.
+ * cleared again. DeleteFile, run by the constructor, removes the microphone test recording and the
+ * progress files that MainWindow names from the user id and the sheet id.
  */
 using VELTALIX.Exam.BLL;
 using VELTALIX.Exam.Controls;
@@ -38,6 +38,7 @@ namespace VELTALIX.Exam.UserContrals
             // This binds to the answer data as it stands at construction, so later changes show
             // only after RefreshData runs.
             DataContext = Global.AnswerExamination;
+            DeleteFile();
         }
 
         private void DispatcherTimer_Tick(object sender, EventArgs e)
@@ -53,6 +54,7 @@ namespace VELTALIX.Exam.UserContrals
             // called from any thread, and it returns before the rebind has run.
             this.Dispatcher.BeginInvoke(new Action(() =>
             {
+                DataContext = null;
                 DataContext = Global.AnswerExamination;
             }));
         }
@@ -66,13 +68,13 @@ namespace VELTALIX.Exam.UserContrals
             {
                 System.IO.File.Delete(AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "voice\\" + VELTALIX.Exam.BLL.UserLoginBLL.userId + "_1Test.wav");
             }
-            if (System.IO.File.Exists(AppDomain.CurrentDomain.SetupInformation.ApplicationBase + VELTALIX.Exam.BLL.UserLoginBLL.userId + "_CurrentQuestion.txt"))
+            if (System.IO.File.Exists(AppDomain.CurrentDomain.SetupInformation.ApplicationBase + VELTALIX.Exam.BLL.UserLoginBLL.userId + "_" + Global.AnswerExamination.Id + "_CurrentQuestion.txt"))
             {
-                System.IO.File.Delete(AppDomain.CurrentDomain.SetupInformation.ApplicationBase + VELTALIX.Exam.BLL.UserLoginBLL.userId + "_CurrentQuestion.txt");
+                System.IO.File.Delete(AppDomain.CurrentDomain.SetupInformation.ApplicationBase + VELTALIX.Exam.BLL.UserLoginBLL.userId + "_" + Global.AnswerExamination.Id + "_CurrentQuestion.txt");
             }
-            if (System.IO.File.Exists(AppDomain.CurrentDomain.SetupInformation.ApplicationBase + VELTALIX.Exam.BLL.UserLoginBLL.userId + "_CurrentSubQuestion.txt"))
+            if (System.IO.File.Exists(AppDomain.CurrentDomain.SetupInformation.ApplicationBase + VELTALIX.Exam.BLL.UserLoginBLL.userId + "_" + Global.AnswerExamination.Id + "_CurrentSubQuestion.txt"))
             {
-                System.IO.File.Delete(AppDomain.CurrentDomain.SetupInformation.ApplicationBase + VELTALIX.Exam.BLL.UserLoginBLL.userId + "_CurrentSubQuestion.txt");
+                System.IO.File.Delete(AppDomain.CurrentDomain.SetupInformation.ApplicationBase + VELTALIX.Exam.BLL.UserLoginBLL.userId + "_" + Global.AnswerExamination.Id + "_CurrentSubQuestion.txt");
             }
         }
 
