@@ -81,7 +81,7 @@ namespace VELTALIX.Exam.Tests
             UploadFileBLL.AddAnswer("101", 1, "A");
             UploadFileBLL.AddAnswer("201", 2, "football");
             Directory.CreateDirectory("voice");
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "speech.wav"), "voice/2_301.wav", true);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "speech.wav"), "voice/2_301.wav", true);
             UploadFileBLL.AddAnswerSpeak("301", 3);
 
             Assert.True(UploadFileBLL.Upload());

@@ -12,7 +12,7 @@ namespace VELTALIX.Exam.Tests
         [Fact]
         public void RecordingHoldsTheCaptureDeviceSound()
         {
-            byte[] source = DataOf(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "speech.wav")));
+            byte[] source = DataOf(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "speech.wav")));
             SoundRecord record = new SoundRecord();
             record.SetFileName("soundrecord_test.wav");
             record.RecStart();

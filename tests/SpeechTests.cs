@@ -12,7 +12,7 @@ namespace VELTALIX.Exam.Tests
     /// </summary>
     public class SpeechTests
     {
-        private static readonly string Speech = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "speech.wav");
+        private static readonly string Speech = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "speech.wav");
 
         [Fact]
         public void BaiduRecognisesTheRecording()
