@@ -1,7 +1,7 @@
 # Stand-in for Baidu's and Microsoft's online speech recognition services, which can't be used
 # here: both APIs on one port, recognition done locally by Debian's pocketsphinx_continuous.
 # Usage: python3 stubs/speech_server.py [port]   (default 8091, binds 127.0.0.1)
-import base64, io, json, os, subprocess, sys, tempfile, uuid, wave
+import base64, json, subprocess, sys, tempfile, uuid
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 from urllib.parse import urlparse
 
@@ -67,15 +67,8 @@ class Handler(BaseHTTPRequestHandler):
                 return self.send(401)
             text = recognise(data)
             if not text:
-                return self.send(200, {"RecognitionStatus": "NoMatch", "Offset": 0, "Duration": 0})
-            try:
-                w = wave.open(io.BytesIO(data))
-                duration = w.getnframes() * 10000000 // w.getframerate()
-            except Exception:
-                duration = max(len(data) - 44, 0) * 10000000 // 32000
-            best = {"Confidence": 0.9, "Lexical": text.lower(), "ITN": text.lower(), "MaskedITN": text.lower(),
-                    "Display": text[0].upper() + text[1:] + "."}
-            return self.send(200, {"RecognitionStatus": "Success", "Offset": 0, "Duration": duration, "NBest": [best]})
+                return self.send(200, {"RecognitionStatus": "NoMatch"})
+            return self.send(200, {"RecognitionStatus": "Success", "NBest": [{"Lexical": text.lower()}]})
         self.send(404)
 
 
