@@ -75,9 +75,9 @@ namespace VELTALIX.Exam.AutoUpdater
                     }), new object[0]
                     );
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                this.Dispatcher.BeginInvoke(new Action(() => MessageBox.Show("更新失败：" + ex.Message)));
             }
         }
 

@@ -296,7 +296,7 @@ namespace VELTALIX.Exam.AutoUpdater
 
                 Point center = GetCenter();
                 // Calculate Angles
-                double angledValue = 3.6 * AnimatedValue;
+                double angledValue = 3.6 * Math.Min(AnimatedValue, 100);
 
                 // 获取对应的半径
                 double radius = GetRadius();
@@ -346,7 +346,7 @@ namespace VELTALIX.Exam.AutoUpdater
                 endAngle = 359.99;
             }
 
-            double innerRadius = radius - WidthOfGauge;
+            double innerRadius = Math.Max(radius - WidthOfGauge, 0);
 
             Point fromArc = GetCircumferencePoint(startAngle, radius, center.X, center.Y);
             Point fromLine = GetCircumferencePoint(startAngle, innerRadius, center.X, center.Y);
@@ -512,10 +512,6 @@ namespace VELTALIX.Exam.AutoUpdater
             if (radius > Radius && Radius > 0)
             {
                 radius = Radius;
-            }
-            else
-            {
-                Radius = radius;
             }
 
             return radius;

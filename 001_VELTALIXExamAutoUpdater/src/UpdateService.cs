@@ -65,7 +65,8 @@ namespace VELTALIX.Exam.AutoUpdater
                     {
                         tempBeginPos += len;
 
-                        igm.DownloadProgBar((int)((float)tempBeginPos / (ResponseContentLength + BeginPos) * 100), 100);
+                        if (ResponseContentLength > 0)
+                            igm.DownloadProgBar((int)((float)tempBeginPos / (ResponseContentLength + BeginPos) * 100), 100);
                         fs.Write(bt, 0, len);
                         len = ns.Read(bt, 0, 1024);
                     }

@@ -73,7 +73,7 @@ namespace VELTALIX.Exam
         /// </summary>
         void DispatcherTimer_Tick(object sender, EventArgs e)
         {
-            this.Dispatcher.BeginInvoke(new Action(() => { value = uc_Redial.Value; }));
+            this.Dispatcher.Invoke(new Action(() => { value = uc_Redial.Value; }));
 
             if (value == 100)
             {
@@ -83,12 +83,12 @@ namespace VELTALIX.Exam
             if (downCount == 200 && !isFinishDown)
             {
                 Thread th = new Thread(LoadResource);
-                th.Start(Global.LoginUser);
+                th.Start(SelectedExt.Id != 0 ? (object)SelectedExt : Global.LoginUser);
             }
             if (downCount == 400 && !isFinishDown)
             {
                 Thread th = new Thread(LoadResource);
-                th.Start(Global.LoginUser);
+                th.Start(SelectedExt.Id != 0 ? (object)SelectedExt : Global.LoginUser);
             }
             if (downCount == 600 && !isFinishDown)
             {
@@ -255,7 +255,7 @@ namespace VELTALIX.Exam
                         model.Front = y[0];
                         model.After = y[1];
                     }
-                    else
+                    else if (y.Length == 1)
                     {
                         model.Front = y[0];
                     }
@@ -570,13 +570,13 @@ namespace VELTALIX.Exam
         }
         private void sd_Voice_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            if (VolumeValue > sd_Voice.Value)
+            while (VolumeValue > sd_Voice.Value)
             {
                 VolumeHelper.VolumeDown();
                 VolumeValue -= 2;
 
             }
-            else if (VolumeValue <= sd_Voice.Value)
+            while (VolumeValue < sd_Voice.Value)
             {
                 VolumeHelper.VolumeUp();
                 VolumeValue += 2;
@@ -615,6 +615,10 @@ namespace VELTALIX.Exam
             bd_Exam.Visibility = Visibility.Hidden;
             isFinishChecked = false;
             isFinishDown = false;
+            dispatcherTimer.Stop();
+            downCount = 0;
+            uc_Redial.Value = 0;
+            EaminationQuestionsBLL.LoadPercent_New = 0;
             gd_In.Visibility = Visibility.Hidden;
             IndexBigQus = 0;
             IndexSmallQus = 0;

@@ -93,11 +93,11 @@ namespace VELTALIX.Exam.Controls
             }
             catch (Exception ex)
             {
-
+                VELTALIX.Exam.Common.Loger.LogErr(ex);
             }
-            // Any exception, whether from the token request, file reading or parsing, leaves an
-            // empty BaiduResult with every field null, so callers must check result for null
-            // rather than the returned object.
+            // Any exception, whether from the token request, file reading or parsing, is logged
+            // and leaves an empty BaiduResult with every field null, so callers must check result
+            // for null rather than the returned object.
             return lmtResult;
         }
 

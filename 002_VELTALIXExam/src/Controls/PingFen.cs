@@ -171,6 +171,7 @@ namespace VELTALIX.Exam.Controls
                     }
                 }
             }
+            r.Close();
         }
     }
 }

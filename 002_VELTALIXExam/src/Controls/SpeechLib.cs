@@ -115,7 +115,7 @@ namespace VELTALIX.Exam.Controls
         {
             // The instance is created before the try, so a failed token fetch here throws to the
             // caller instead of returning null. Each call builds a new instance with its own token
-            // and timer.
+            // and timer, and disposes the timer when it returns.
             SpeechLib speechLib = new SpeechLib(TokenData);
             string requestUri = ConfigurationManager.AppSettings["BingSpeechUrl"] + "?language=en-US&format=detailed";
             try
@@ -179,6 +179,10 @@ namespace VELTALIX.Exam.Controls
                 // an error HTTP status, are logged and return null.
                 VELTALIX.Exam.Common.Loger.LogErr(ex);
                 return null;
+            }
+            finally
+            {
+                speechLib.accessTokenRenewer.Dispose();
             }
         }
     }

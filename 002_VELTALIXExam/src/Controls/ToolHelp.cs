@@ -77,9 +77,9 @@ namespace VELTALIX.Exam.Controls
                     VELTALIX.Exam.Common.Loger.LogErr(ex);
                 }
             }
-            // Any failure leaves time at zero and returns 0. Only the minutes and seconds parts
-            // are combined, so a clip of 2 min 5.7 s gives 125.
-            return time.Minutes * 60 + time.Seconds;
+            // Any failure leaves time at zero and returns 0. The whole seconds are returned, so a
+            // clip of 2 min 5.7 s gives 125.
+            return (int)time.TotalSeconds;
         }
         /// <summary>
         /// 获取AMR时长
@@ -124,8 +124,8 @@ namespace VELTALIX.Exam.Controls
 
         public static string getasfTime(string filePath)
         {
-            StringBuilder shortPath = new StringBuilder(80);
-            // The path is shortened into an 80-character buffer before it is passed to MCI.
+            StringBuilder shortPath = new StringBuilder(260);
+            // The path is shortened into a MAX_PATH (260-character) buffer before it is passed to MCI.
             GetShortPathName(filePath, shortPath, shortPath.Capacity);
             string path = shortPath.ToString();
             StringBuilder returnstr = new StringBuilder(80);
@@ -138,6 +138,7 @@ namespace VELTALIX.Exam.Controls
             // The status reply is parsed as milliseconds, so 125300 yields "00:02:05.3000000". An
             // empty or non-numeric reply throws FormatException to the caller.
             TimeSpan ts = new TimeSpan(0, 0, 0, 0, (int)Convert.ToDouble(returnstr.ToString().Trim()));
+            mciSendString("close media", null, 0, 0);
             //返回所获得的时间值
             return ts.ToString();
         }

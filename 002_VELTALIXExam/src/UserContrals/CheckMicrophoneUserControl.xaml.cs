@@ -47,11 +47,10 @@ namespace VELTALIX.Exam.UserContrals
         }
 
         /// <summary>
-        /// 倒计时结束：停止录音并回放（已排队的计时可能再次触发）
+        /// 倒计时结束：停止录音并回放
         /// </summary>
         private void Progress_OnFinishProc()
         {
-            if (record == null) return;
             uc_Volume.Stop();
             record.RecStop();
             record = null;

@@ -323,6 +323,7 @@ namespace VELTALIX.Exam.UserContrals
                 {
                     dispatcherTimer.Stop();
                     OnFinishExam.Invoke();
+                    return;
                 }
                 tb_Timer.Visibility = Visibility.Hidden;
                 //读题时间结束
@@ -473,6 +474,7 @@ namespace VELTALIX.Exam.UserContrals
                                         System.GC.Collect();
                                     }
                                 }
+                                count++;
                                 record = new SoundRecord();
                                 //获取录音文件
                                 record.SetFileName(UserLoginBLL.userId + "_" + CurrentQuestions.SubQuestionList[IndexSmall].Id + ".wav");
@@ -488,6 +490,7 @@ namespace VELTALIX.Exam.UserContrals
                                     pb_Timer.Value = 3;
                                     sp_Speak.Visibility = Visibility.Visible;
                                     img_Count.Source = new BitmapImage(new Uri(@"/Res/Main/3.png", UriKind.Relative));
+                                    return;
                                 }
                             }
                         }
@@ -593,36 +596,39 @@ namespace VELTALIX.Exam.UserContrals
             Task.Factory.StartNew(() =>
             {
                 var money = Global.AnswerExamination.BigQuestionlist[IndexBig].SubQuestionList.Where(o => o.Id == model.Id).FirstOrDefault();
-                if (money.scoreAnswer == null)
-                    money.scoreAnswer = new ScoreAnswer();
-                money.scoreAnswer.QuestionId = model.Id;
-                money.scoreAnswer.AnswerType = CurrentQuestions.ShowType;
-                money.scoreAnswer.QuestionString = answer;
-                money.scoreAnswer.RealQuestionString = right;
-                if (CurrentQuestions.ShowType == 3)
+                lock (money)
                 {
+                    if (money.scoreAnswer == null)
+                        money.scoreAnswer = new ScoreAnswer();
+                    money.scoreAnswer.QuestionId = model.Id;
+                    money.scoreAnswer.AnswerType = CurrentQuestions.ShowType;
+                    money.scoreAnswer.QuestionString = answer;
+                    money.scoreAnswer.RealQuestionString = right;
+                    if (CurrentQuestions.ShowType == 3)
+                    {
 
-                    money.scoreAnswer.Score = SpeakAnswerScore() * model.Score;
-                }
-                else if (CurrentQuestions.ShowType == 2)
-                {
-                    if (money.scoreAnswer.QuestionFillIn == null)
-                        money.scoreAnswer.QuestionFillIn = new List<ScoreAnswer>();
-                    ScoreAnswer answer1 = new ScoreAnswer();
-                    answer1.QuestionId = model.Id;
-                    answer1.AnswerType = CurrentQuestions.ShowType;
-                    answer1.Index = index;
-                    answer1.QuestionString = answer;
-                    answer1.RealQuestionString = right;
-                    answer1.Score = GetScore(model.Score, answer, right);
-                    money.scoreAnswer.QuestionFillIn.RemoveAll(o => o.Index == index);
-                    money.scoreAnswer.QuestionFillIn.Add(answer1);
-                    money.scoreAnswer.Score = money.scoreAnswer.QuestionFillIn.Sum(o => o.Score);
-                    money.scoreAnswer.QuestionString = string.Join("#", money.scoreAnswer.QuestionFillIn.OrderBy(p => p.Index).Select(p => p.QuestionString).ToArray());
-                }
-                else
-                {
-                    money.scoreAnswer.Score = GetScore(model.Score, answer, model.RightAnswer);
+                        money.scoreAnswer.Score = SpeakAnswerScore() * model.Score;
+                    }
+                    else if (CurrentQuestions.ShowType == 2)
+                    {
+                        if (money.scoreAnswer.QuestionFillIn == null)
+                            money.scoreAnswer.QuestionFillIn = new List<ScoreAnswer>();
+                        ScoreAnswer answer1 = new ScoreAnswer();
+                        answer1.QuestionId = model.Id;
+                        answer1.AnswerType = CurrentQuestions.ShowType;
+                        answer1.Index = index;
+                        answer1.QuestionString = answer;
+                        answer1.RealQuestionString = right;
+                        answer1.Score = GetScore(model.Score, answer, right);
+                        money.scoreAnswer.QuestionFillIn.RemoveAll(o => o.Index == index);
+                        money.scoreAnswer.QuestionFillIn.Add(answer1);
+                        money.scoreAnswer.Score = money.scoreAnswer.QuestionFillIn.Sum(o => o.Score);
+                        money.scoreAnswer.QuestionString = string.Join("#", money.scoreAnswer.QuestionFillIn.OrderBy(p => p.Index).Select(p => p.QuestionString).ToArray());
+                    }
+                    else
+                    {
+                        money.scoreAnswer.Score = GetScore(model.Score, answer, model.RightAnswer);
+                    }
                 }
                 OnFinishScore.Invoke();
             });

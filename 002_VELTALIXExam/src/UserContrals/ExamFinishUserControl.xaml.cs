@@ -102,6 +102,7 @@ namespace VELTALIX.Exam.UserContrals
                 // The file name joins the user id and the button's Tag: user id 42 with Tag 3
                 // opens voice/42_3.wav as a relative URI.
                 player.Open(new Uri(@"voice/" + BLL.UserLoginBLL.userId + "_" + obj.Tag.ToString() + ".wav", UriKind.Relative));
+                player.MediaEnded -= Player_MediaEnded;
                 player.MediaEnded += Player_MediaEnded;
                 player.Play();
             }

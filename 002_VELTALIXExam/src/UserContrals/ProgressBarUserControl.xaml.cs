@@ -53,12 +53,12 @@ namespace VELTALIX.Exam.UserContrals
                      tb_value.Text = pb_Pro.Value.ToString();
                      tb_Timer.Text = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss:fff");
                  }
-                 else
+                 else if (timer.Enabled)
                  {
                      // The timer is stopped before the event is raised, so no further ticks are
-                     // started once the countdown has ended.
+                     // started once the countdown has ended, and ticks already queued raise nothing.
                      timer.Stop();
-                     OnFinishProc();
+                     OnFinishProc?.Invoke();
                  }
              }));
         }

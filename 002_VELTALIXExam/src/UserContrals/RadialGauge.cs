@@ -600,9 +600,8 @@ namespace VELTALIX.Exam.UserContrals
         {
             double radius = 0;
             // The smaller half-size keeps the ring inside the box: a 200 by 120 box gives 60. A
-            // positive Radius below that value wins. Otherwise Radius is overwritten with the
-            // computed value, so 0 becomes 60, and because Radius has no change callback this does
-            // not start another redraw.
+            // positive Radius below that value wins; Radius itself is left as it was set, so the
+            // ring grows again when the box does.
             if (HeightOfSize < WidthOfSize)
             {
                 radius = (HeightOfSize / 2);
@@ -614,10 +613,6 @@ namespace VELTALIX.Exam.UserContrals
             if (radius > Radius && Radius > 0)
             {
                 radius = Radius;
-            }
-            else
-            {
-                Radius = radius;
             }
             return radius;
         }

@@ -1,6 +1,6 @@
 /*
  * Shows the exam sheets held in Global.Examinations in the lb_Papers list and handles two kinds of
- * click per item. Clicking a paper's border raises OnSelectedPaper with the selected sheet. If the
+ * click per item. Clicking a paper's border raises OnSelectedPaper with the clicked sheet. If the
  * sheet is neither enabled nor free, a message dialog is shown instead. A 500 ms guard drops
  * repeated clicks. The button opens a modal DetailWindow bound to the sheet after numbering all of
  * its sub-questions.
@@ -61,9 +61,9 @@ namespace VELTALIX.Exam.UserContrals
             dt = DateTime.Now;
             if (OnSelectedPaper != null)
             {
-                // The handler reads the list's current selection, so the clicked item must already
-                // be selected; nothing happens at all when no handler is subscribed.
-                var es = (Entity.ExaminationSheet)lb_Papers.SelectedItem;
+                // The sheet is the clicked border's item, whatever the list has selected; nothing
+                // happens at all when no handler is subscribed.
+                var es = (Entity.ExaminationSheet)((FrameworkElement)sender).DataContext;
                 if (es.IsEnable == 0 && es.IsFree == 0)
                 {
                     MessageWindow win = new MessageWindow(MessageBoxButton.OK);

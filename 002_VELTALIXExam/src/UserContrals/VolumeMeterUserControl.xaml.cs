@@ -5,6 +5,8 @@
  * after its current sleep. The bar count comes only from that counter, not from captured audio.
  * The constructor lists the DirectSound capture device descriptions, and SelectedDeviceIndex picks
  * one by index, restarting the animation when AutoStart is set.
+ * A thread that a later Start has replaced also ends after its current sleep, and the threads are
+ * background threads, so none keeps the program running once its window has closed.
  */
 using System;
 using System.Collections.Specialized;
@@ -113,6 +115,7 @@ namespace VELTALIX.Exam.UserContrals
             isStart = true;
             liveVolumeThread = new Thread(updateProgress);
             liveVolumeThread.Priority = ThreadPriority.Lowest;
+            liveVolumeThread.IsBackground = true;
             liveVolumeThread.Start();
         }
         /// <summary>
@@ -130,7 +133,7 @@ namespace VELTALIX.Exam.UserContrals
         /// </summary>
         private void updateProgress()
         {
-            while (isStart)
+            while (isStart && liveVolumeThread == Thread.CurrentThread)
             {
                 #region 判断是否开始
                 // The counter runs 100, 200, … 700, then 0, one step per 300 ms. Through ShowMicro
