@@ -66,7 +66,7 @@ namespace VELTALIX.Exam.AutoUpdater
             {
                 UpdateService.DownloadZip(SyncUpdateUrl, AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "update.zip", this);
                 UpdateService.UnZip(SyncUpdateUrl, AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "update.zip", this);
-                UpdateService.OpenUpdater();
+                UpdateService.OpenExam();
                 this.Dispatcher.BeginInvoke(
                     new Action(delegate
                     {

@@ -98,7 +98,7 @@ namespace VELTALIX.Exam.AutoUpdater
             }
         }
 
-        public static void OpenUpdater()
+        public static void OpenExam()
         {
             Process cmd = new Process();
             var path = AppDomain.CurrentDomain.SetupInformation.ApplicationBase + "VELTALIX.Exam.exe";

@@ -42,11 +42,11 @@ namespace VELTALIX.Exam
             sd_Voice.Value = 80;
             Thread thread = new Thread(VolumeHelper.VolumeDownForValue);
             thread.Start(VolumeValue);
-            dispatcherTimer.Interval = 300;   //设置计时器为300ms
-            dispatcherTimer.Elapsed += DispatcherTimer_Tick;
+            loadTimer.Interval = 300;   //设置计时器为300ms
+            loadTimer.Elapsed += LoadTimer_Elapsed;
             Thread th = new Thread(LoadResource);
             th.Start(Global.LoginUser);
-            dispatcherTimer.Start();
+            loadTimer.Start();
             CheckDeviceUserControl checkdevice = new CheckDeviceUserControl();
             checkdevice.OnFinishCheck += Checkdevice_OnFinishCheck;
             NavigationToUserPage(gd_Content, checkdevice);
@@ -71,7 +71,7 @@ namespace VELTALIX.Exam
         /// <summary>
         /// 响应计时器
         /// </summary>
-        void DispatcherTimer_Tick(object sender, EventArgs e)
+        void LoadTimer_Elapsed(object sender, EventArgs e)
         {
             this.Dispatcher.Invoke(new Action(() => { value = uc_Redial.Value; }));
 
@@ -97,7 +97,7 @@ namespace VELTALIX.Exam
                     MessageWindow message = new MessageWindow(MessageBoxButton.OK);
                     message.Content = "下载试卷失败，请检查网络后再试！";
                     message.ShowDialog();
-                    dispatcherTimer.Stop();
+                    loadTimer.Stop();
                 }));
             }
 
@@ -140,14 +140,14 @@ namespace VELTALIX.Exam
                     tb_rat.Text = uc_Redial.Value.ToString() + "%";
                     if (isFinishDown && isFinishChecked)
                     {
-                        dispatcherTimer.Stop();
+                        loadTimer.Stop();
                         gd_In.Visibility = Visibility.Visible;
                     }
                 }));
             }
         }
         ExaminationSheet SelectedExt = new ExaminationSheet();
-        System.Timers.Timer dispatcherTimer = new System.Timers.Timer();
+        System.Timers.Timer loadTimer = new System.Timers.Timer();
         ExamUploadUserControl ExamFinsh = new ExamUploadUserControl();
 
         /// <summary>
@@ -188,7 +188,7 @@ namespace VELTALIX.Exam
         {
             Thread th = new Thread(LoadResource);
             th.Start(ext);
-            dispatcherTimer.Start();
+            loadTimer.Start();
             SelectedExt = Utility.Clone(ext);
             CheckDeviceUserControl checkdevice = new CheckDeviceUserControl();
             checkdevice.OnFinishCheck += Checkdevice_OnFinishCheck;
@@ -246,18 +246,18 @@ namespace VELTALIX.Exam
                         model.RightAnswer = fillgaprightlist[i];
                     else
                         model.RightAnswer = "";
-                    var t = fillgaplist[i].Split('|');                    //获取问题的标题
-                    model.Title = t[0];
-                    t[1] = t[1].Replace("___", "_").Replace("__", "_");    //合并文字中连续的下划线
-                    var y = t[1].Split(new char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);   //获取标题的前后内容
-                    if (y.Length >= 2)
+                    var titleAndText = fillgaplist[i].Split('|');                    //获取问题的标题
+                    model.Title = titleAndText[0];
+                    titleAndText[1] = titleAndText[1].Replace("___", "_").Replace("__", "_");    //合并文字中连续的下划线
+                    var frontAndAfter = titleAndText[1].Split(new char[] { '_' }, StringSplitOptions.RemoveEmptyEntries);   //获取标题的前后内容
+                    if (frontAndAfter.Length >= 2)
                     {
-                        model.Front = y[0];
-                        model.After = y[1];
+                        model.Front = frontAndAfter[0];
+                        model.After = frontAndAfter[1];
                     }
-                    else if (y.Length == 1)
+                    else if (frontAndAfter.Length == 1)
                     {
-                        model.Front = y[0];
+                        model.Front = frontAndAfter[0];
                     }
                     model.Index = index;
                     list.Add(model);
@@ -311,7 +311,7 @@ namespace VELTALIX.Exam
             isFinishChecked = true;
             if (isFinishDown && isFinishChecked)
             {
-                dispatcherTimer.Stop();
+                loadTimer.Stop();
                 gd_In.Visibility = Visibility.Visible;
             }
         }
@@ -615,7 +615,7 @@ namespace VELTALIX.Exam
             bd_Exam.Visibility = Visibility.Hidden;
             isFinishChecked = false;
             isFinishDown = false;
-            dispatcherTimer.Stop();
+            loadTimer.Stop();
             downCount = 0;
             uc_Redial.Value = 0;
             EaminationQuestionsBLL.LoadPercent_New = 0;

@@ -595,24 +595,24 @@ namespace VELTALIX.Exam.UserContrals
         {
             Task.Factory.StartNew(() =>
             {
-                var money = Global.AnswerExamination.BigQuestionlist[IndexBig].SubQuestionList.Where(o => o.Id == model.Id).FirstOrDefault();
-                lock (money)
+                var scoredQuestion = Global.AnswerExamination.BigQuestionlist[IndexBig].SubQuestionList.Where(o => o.Id == model.Id).FirstOrDefault();
+                lock (scoredQuestion)
                 {
-                    if (money.scoreAnswer == null)
-                        money.scoreAnswer = new ScoreAnswer();
-                    money.scoreAnswer.QuestionId = model.Id;
-                    money.scoreAnswer.AnswerType = CurrentQuestions.ShowType;
-                    money.scoreAnswer.QuestionString = answer;
-                    money.scoreAnswer.RealQuestionString = right;
+                    if (scoredQuestion.scoreAnswer == null)
+                        scoredQuestion.scoreAnswer = new ScoreAnswer();
+                    scoredQuestion.scoreAnswer.QuestionId = model.Id;
+                    scoredQuestion.scoreAnswer.AnswerType = CurrentQuestions.ShowType;
+                    scoredQuestion.scoreAnswer.QuestionString = answer;
+                    scoredQuestion.scoreAnswer.RealQuestionString = right;
                     if (CurrentQuestions.ShowType == 3)
                     {
 
-                        money.scoreAnswer.Score = SpeakAnswerScore() * model.Score;
+                        scoredQuestion.scoreAnswer.Score = SpeakAnswerScore() * model.Score;
                     }
                     else if (CurrentQuestions.ShowType == 2)
                     {
-                        if (money.scoreAnswer.QuestionFillIn == null)
-                            money.scoreAnswer.QuestionFillIn = new List<ScoreAnswer>();
+                        if (scoredQuestion.scoreAnswer.QuestionFillIn == null)
+                            scoredQuestion.scoreAnswer.QuestionFillIn = new List<ScoreAnswer>();
                         ScoreAnswer answer1 = new ScoreAnswer();
                         answer1.QuestionId = model.Id;
                         answer1.AnswerType = CurrentQuestions.ShowType;
@@ -620,14 +620,14 @@ namespace VELTALIX.Exam.UserContrals
                         answer1.QuestionString = answer;
                         answer1.RealQuestionString = right;
                         answer1.Score = GetScore(model.Score, answer, right);
-                        money.scoreAnswer.QuestionFillIn.RemoveAll(o => o.Index == index);
-                        money.scoreAnswer.QuestionFillIn.Add(answer1);
-                        money.scoreAnswer.Score = money.scoreAnswer.QuestionFillIn.Sum(o => o.Score);
-                        money.scoreAnswer.QuestionString = string.Join("#", money.scoreAnswer.QuestionFillIn.OrderBy(p => p.Index).Select(p => p.QuestionString).ToArray());
+                        scoredQuestion.scoreAnswer.QuestionFillIn.RemoveAll(o => o.Index == index);
+                        scoredQuestion.scoreAnswer.QuestionFillIn.Add(answer1);
+                        scoredQuestion.scoreAnswer.Score = scoredQuestion.scoreAnswer.QuestionFillIn.Sum(o => o.Score);
+                        scoredQuestion.scoreAnswer.QuestionString = string.Join("#", scoredQuestion.scoreAnswer.QuestionFillIn.OrderBy(p => p.Index).Select(p => p.QuestionString).ToArray());
                     }
                     else
                     {
-                        money.scoreAnswer.Score = GetScore(model.Score, answer, model.RightAnswer);
+                        scoredQuestion.scoreAnswer.Score = GetScore(model.Score, answer, model.RightAnswer);
                     }
                 }
                 OnFinishScore.Invoke();
@@ -733,8 +733,8 @@ namespace VELTALIX.Exam.UserContrals
         /// <returns></returns>
         private decimal GetScoreBysubjective(string[] lst, string answer)
         {
-            var clients = new Twingly.Gearman.GearmanClient();
-            clients.AddServer(System.Configuration.ConfigurationManager.AppSettings["GearmanHost"], int.Parse(System.Configuration.ConfigurationManager.AppSettings["GearmanPort"]));
+            var client = new Twingly.Gearman.GearmanClient();
+            client.AddServer(System.Configuration.ConfigurationManager.AppSettings["GearmanHost"], int.Parse(System.Configuration.ConfigurationManager.AppSettings["GearmanPort"]));
             Ask ask = new Ask();
             ask.translate = answer.Replace('.', ' ').Replace(',', ' ').Replace('?', ' ').Replace('!', ' ');
             List<string> strs = new List<string>();
@@ -745,7 +745,7 @@ namespace VELTALIX.Exam.UserContrals
             ask.english = strs;
             ask.detail = true;
             string restr = JsonConvert.SerializeObject(ask);
-            var result = clients.SubmitJob<string, string>("translate", restr, Twingly.Gearman.Serializers.UTF8StringSerialize, Twingly.Gearman.Serializers.UTF8StringDeserialize);
+            var result = client.SubmitJob<string, string>("translate", restr, Twingly.Gearman.Serializers.UTF8StringSerialize, Twingly.Gearman.Serializers.UTF8StringDeserialize);
             var tt = JsonConvert.DeserializeObject<Dictionary<int, decimal>>(result);
             return tt.Values.Max();
         }
