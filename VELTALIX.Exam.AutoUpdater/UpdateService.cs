@@ -83,16 +83,15 @@ namespace VELTALIX.Exam.AutoUpdater
         /// <param name="filepath">文件存储地址</param>
         public static void UnZip(string url, string filepath, IGetMessager igm)
         {
-            string downpath = filepath;
             //解压目标
             string unzippath = AppDomain.CurrentDomain.SetupInformation.ApplicationBase;
 
-            if (!File.Exists(downpath))
+            if (!File.Exists(filepath))
             {
-                DownloadZip(url, downpath, igm);
+                DownloadZip(url, filepath, igm);
             }
 
-            using (ZipFile zip = ZipFile.Read(downpath))
+            using (ZipFile zip = ZipFile.Read(filepath))
             {
                 zip.ExtractAll(unzippath, ExtractExistingFileAction.OverwriteSilently);
             }

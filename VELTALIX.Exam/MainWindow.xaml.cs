@@ -83,12 +83,12 @@ namespace VELTALIX.Exam
             if (downCount == 200 && !isFinishDown)
             {
                 Thread th = new Thread(LoadResource);
-                th.Start(SelectedExt.Id != 0 ? (object)SelectedExt : Global.LoginUser);
+                th.Start(SelectedExt.Id != 0 ? SelectedExt : Global.LoginUser);
             }
             if (downCount == 400 && !isFinishDown)
             {
                 Thread th = new Thread(LoadResource);
-                th.Start(SelectedExt.Id != 0 ? (object)SelectedExt : Global.LoginUser);
+                th.Start(SelectedExt.Id != 0 ? SelectedExt : Global.LoginUser);
             }
             if (downCount == 600 && !isFinishDown)
             {
@@ -280,7 +280,6 @@ namespace VELTALIX.Exam
         /// <returns></returns>
         private string ContentToStr(int type, string content)
         {
-            List<string> list = new List<string>();
             if (type == 1 || type == 4) //判断题和选择题
             {
                 content = content.Substring(0, content.IndexOf("#"));
@@ -372,8 +371,7 @@ namespace VELTALIX.Exam
                             string lastname = p.QuestionAudio.Substring(p.QuestionAudio.LastIndexOf("/") + 1, p.QuestionAudio.Length - p.QuestionAudio.LastIndexOf("/") - 1);
                             p.QuestionAudio = AppDomain.CurrentDomain.BaseDirectory + "OnlineResource\\" + SelectedExt.Id + "\\" + lastname;
                         }
-                        int qid = p.Id;
-                        UploadFileBLL.AddAnswer(qid.ToString(), p.ShowType); //添加上传答案
+                        UploadFileBLL.AddAnswer(p.Id.ToString(), p.ShowType); //添加上传答案
                     });
                 });
                 Global.AnswerExamination = Utility.Clone(SelectedExt);
@@ -656,10 +654,9 @@ namespace VELTALIX.Exam
             }
             foreach (var trans in transitions)
             {
-                Transition tran = trans;
-                if (TextSearch.GetText(tran) == this.transitionName.ToString())
+                if (TextSearch.GetText(trans) == this.transitionName.ToString())
                 {
-                    newtp.Transition = tran;
+                    newtp.Transition = trans;
                 }
             }
             CurrentUserControl = usercontrol;

@@ -53,8 +53,7 @@ namespace VELTALIX.Exam.Controls
                 // trips, and a failure here is caught below like any other.
                 getToken();
                 FileInfo file = new FileInfo(path);
-                HttpWebRequest request = null;
-                request = (HttpWebRequest)WebRequest.Create(serverURL);
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(serverURL);
                 // 设置HttpWebRequest的相关属性
                 request.SendChunked = true;
                 request.ContentType = "application/json";

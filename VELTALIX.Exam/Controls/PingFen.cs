@@ -25,14 +25,12 @@ namespace VELTALIX.Exam.Controls
                 dic = new Dictionary<string, string>();
                 Init_dict();
             }
-            var disstr = disStr;    //识别的文字
-            var orgstr = orgStr;    //原文字
             var sb = new StringBuilder();
             var sb2 = new StringBuilder();
             // Words are split only on spaces and . ? ! , and lookups are case-sensitive, so a word
             // that is not in the dictionary in exactly that form is dropped from scoring.
-            var arrDis = disstr.Split(new char[] { ' ', '.', '?', '!', ',' }, StringSplitOptions.RemoveEmptyEntries);
-            var arrOrg = orgstr.Split(new char[] { ' ', '.', '?', '!', ',' }, StringSplitOptions.RemoveEmptyEntries);
+            var arrDis = disStr.Split(new char[] { ' ', '.', '?', '!', ',' }, StringSplitOptions.RemoveEmptyEntries);    //识别的文字
+            var arrOrg = orgStr.Split(new char[] { ' ', '.', '?', '!', ',' }, StringSplitOptions.RemoveEmptyEntries);    //原文字
             for (var i = 0; i < arrDis.Count(); i++)
             {
                 if (dic.ContainsKey(arrDis[i]))
@@ -94,8 +92,7 @@ namespace VELTALIX.Exam.Controls
                 }
             }
             int max = 0;
-            List<int> str = new List<int>();
-            str = ArrMaxOut(arr, lenTag, LenSour, out max);
+            ArrMaxOut(arr, lenTag, LenSour, out max);
             // The denominator is the recognized word count. If each word maps to itself, "I LIKE
             // RED CARS" recognized against "I LIKE APPLES" has 2 common words out of 4, giving
             // 0.5000 and a score of 50.

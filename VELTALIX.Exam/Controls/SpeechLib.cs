@@ -104,8 +104,7 @@ namespace VELTALIX.Exam.Controls
             wc.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
             wc.Headers["Ocp-Apim-Subscription-Key"] = subscriptionKey;
             wc.Encoding = Encoding.UTF8;
-            string result = wc.UploadString(URLGetToken, postData);
-            return result;
+            return wc.UploadString(URLGetToken, postData);
         }
         /// <summary>
         /// 请求必应语音转文字
@@ -122,8 +121,7 @@ namespace VELTALIX.Exam.Controls
             {
                 string accessToken = speechLib.GetAccessToken();
                 Console.WriteLine("Request Uri: " + requestUri + Environment.NewLine);
-                HttpWebRequest request = null;
-                request = (HttpWebRequest)WebRequest.Create(requestUri);
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(requestUri);
                 // Chunked sending lets the body go out without a Content-Length, since the file is
                 // copied piece by piece.
                 request.SendChunked = true;
@@ -170,8 +168,7 @@ namespace VELTALIX.Exam.Controls
                         strResult = sr.ReadToEnd();
                     }
                 }
-                var result = JsonConvert.DeserializeObject<Entity.BingResult>(strResult);
-                return result;
+                return JsonConvert.DeserializeObject<Entity.BingResult>(strResult);
             }
             catch (Exception ex)
             {

@@ -160,7 +160,7 @@ namespace VELTALIX.Exam.Controls
             for (int i = 0; i <= VisualTreeHelper.GetChildrenCount(obj) - 1; i++)
             {
                 child = VisualTreeHelper.GetChild(obj, i);
-                if (child is T && ((T)child).GetType() == typename)
+                if (child is T && child.GetType() == typename)
                 {
                     childList.Add((T)child);
                 }

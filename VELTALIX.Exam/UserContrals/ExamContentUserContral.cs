@@ -572,7 +572,7 @@ namespace VELTALIX.Exam.UserContrals
             ListBox box2 = ToolHelp.GetParentObject<ListBox>(sender as DependencyObject, "");
             //实际单次
             {
-                List<CheckBox> boxs1 = ToolHelp.GetChildObjects<CheckBox>(box2, typeof(CheckBox)); ;
+                List<CheckBox> boxs1 = ToolHelp.GetChildObjects<CheckBox>(box2, typeof(CheckBox));
                 boxs1.Remove(box);
                 boxs1.ForEach(o =>
                 {
@@ -639,8 +639,7 @@ namespace VELTALIX.Exam.UserContrals
         /// <returns></returns>
         public decimal SpeakAnswerScore()
         {
-            decimal score;
-            score = 0;
+            decimal score = 0;
             string reg = "";
             try
             {
@@ -746,8 +745,7 @@ namespace VELTALIX.Exam.UserContrals
             ask.detail = true;
             string restr = JsonConvert.SerializeObject(ask);
             var result = client.SubmitJob<string, string>("translate", restr, Twingly.Gearman.Serializers.UTF8StringSerialize, Twingly.Gearman.Serializers.UTF8StringDeserialize);
-            var tt = JsonConvert.DeserializeObject<Dictionary<int, decimal>>(result);
-            return tt.Values.Max();
+            return JsonConvert.DeserializeObject<Dictionary<int, decimal>>(result).Values.Max();
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

@@ -86,7 +86,7 @@ namespace VELTALIX.Exam.UserContrals
             int index = 1;
             es.BigQuestionlist.ForEach(o => o.SubQuestionList.ForEach(p =>
             {
-                p.ShowType = ((Entity.BigQuestion)o).ShowType;
+                p.ShowType = o.ShowType;
                 p.SerialNumber = "第" + (index++) + "题";
             }));
             win.DataContext = es;
