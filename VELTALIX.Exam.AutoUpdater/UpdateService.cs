@@ -59,7 +59,7 @@ namespace VELTALIX.Exam.AutoUpdater
                     byte[] bt = new byte[1024];
 
                     long tempBeginPos = BeginPos;
-                    var len = ns.Read(bt, 0, 1024);
+                    var len = ns.Read(bt, 0, bt.Length);
 
                     while (len > 0)
                     {
@@ -68,7 +68,7 @@ namespace VELTALIX.Exam.AutoUpdater
                         if (ResponseContentLength > 0)
                             igm.DownloadProgBar((int)((float)tempBeginPos / (ResponseContentLength + BeginPos) * 100), 100);
                         fs.Write(bt, 0, len);
-                        len = ns.Read(bt, 0, 1024);
+                        len = ns.Read(bt, 0, bt.Length);
                     }
                 }
 

@@ -39,7 +39,7 @@ namespace VELTALIX.Exam
             res.Source = new Uri("../Themes/Generic.xaml", UriKind.Relative);
             transitions = (Transition[])res["Transitions"];    //加载全部特效
             sd_Microphone.Value = 80;
-            sd_Voice.Value = 80;
+            sd_Voice.Value = VolumeValue;
             Thread thread = new Thread(VolumeHelper.VolumeDownForValue);
             thread.Start(VolumeValue);
             loadTimer.Interval = 300;   //设置计时器为300ms

@@ -22,7 +22,7 @@ namespace VELTALIX.Exam.Controls
         private string subscriptionKey;
         private string token;
         /// <summary>
-        /// The period of -1 ms makes this a one-shot timer: it fires once and each callback re-arms
+        /// The infinite period makes this a one-shot timer: it fires once and each callback re-arms
         /// it, so renewals never overlap.
         /// </summary>
         private System.Threading.Timer accessTokenRenewer;
@@ -44,7 +44,7 @@ namespace VELTALIX.Exam.Controls
             accessTokenRenewer = new System.Threading.Timer(new TimerCallback(OnTokenExpiredCallback),
                                            this,
                                            TimeSpan.FromMinutes(RefreshTokenDuration),
-                                           TimeSpan.FromMilliseconds(-1));
+                                           Timeout.InfiniteTimeSpan);
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace VELTALIX.Exam.Controls
             {
                 try
                 {
-                    accessTokenRenewer.Change(TimeSpan.FromMinutes(RefreshTokenDuration), TimeSpan.FromMilliseconds(-1));
+                    accessTokenRenewer.Change(TimeSpan.FromMinutes(RefreshTokenDuration), Timeout.InfiniteTimeSpan);
                 }
                 catch (Exception ex)
                 {
