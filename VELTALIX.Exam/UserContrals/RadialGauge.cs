@@ -119,8 +119,7 @@ namespace VELTALIX.Exam.UserContrals
             }
             set
             {
-                // Radius works as an upper limit on the ring size; GetRadius also writes its
-                // computed radius back here when no smaller limit has been set.
+                // Radius works as an upper limit on the ring size; GetRadius never writes to it.
                 SetValue(RadiusProperty, value);
             }
         }
